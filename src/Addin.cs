@@ -11,7 +11,7 @@ namespace Addin
 	/// <summary>
 	/// The task ID should identify this add-in uniquely.
 	/// </summary>
-	[AddInAttribute(MdlTaskID = "Addin")] //请将参数更改为能唯一标识该插件的内容
+	[AddInAttribute(MdlTaskID = "Addin", KeyinTree = "Addin.commands.xml")] //请将参数更改为能唯一标识该插件的内容
 	public class Addin : AddIn
 	{
 
