@@ -199,12 +199,13 @@ namespace Bentley.DgnPlatformNET.Elements
     public class Element
     {
         internal DPoint3d[] Points;
+        internal DgnModel Model = Session.Instance.GetActiveDgnModel();
         public MSElementType ElementType => Enum.Parse<MSElementType>(GetType().Name.Replace("Element", ""));
         public CurveVector GetCurveVector() => new(this is ShapeElement ? [.. Points, Points[0]] : Points);
 
         public StatusInt AddToModel()
         {
-            (this is TextElement text ? text.Block.Model : Session.Instance.GetActiveDgnModel()).Add(this);
+            Model.Add(this);
             return StatusInt.Success;
         }
 
@@ -224,7 +225,7 @@ namespace Bentley.DgnPlatformNET.Elements
     public static class TextHandlerBase
     {
         public static Element CreateElement(Element template, TextBlock block) =>
-            new TextElement { Block = block, Points = [block.Origin, block.Origin] };
+            new TextElement { Block = block, Model = block.Model, Points = [block.Origin, block.Origin] };
     }
 }
 
