@@ -27,17 +27,15 @@ namespace Addin
         /// <returns></returns>
         private Element CreateElement( DPoint3d ptOrigin, string txt)
         {
-            DgnTextStyle txtStyle = null;
             DgnFile file = Session.Instance.GetActiveDgnFile();
-            txtStyle = DgnTextStyle.GetSettings(file);
+            DgnTextStyle txtStyle = DgnTextStyle.GetSettings(file);
             // Vertical margin justification is set on the active style settings before the text
             // block is built from them.
             txtStyle.SetProperty(TextStyleProperty.MarginVJust, 2u);
             TextBlock block = new TextBlock(txtStyle, Session.Instance.GetActiveDgnModel());
             block.SetUserOrigin(ptOrigin);
             block.AppendText(txt);
-            TextElement text = (TextElement)TextHandlerBase.CreateElement(null, block);
-            return text;
+            return TextHandlerBase.CreateElement(null, block);
         }
 
         #region event and overrides
@@ -74,19 +72,14 @@ namespace Addin
                 curveVector = l.GetCurveVector();
             }
 
-            var pos = ev.Point;
             if(curveVector!=null)
             {
                 // The XY-only search supplies the label's fraction, so the label ignores Z
                 // differences between the click and the outline.
-                var flag = curveVector.ClosestPointBoundedXY(pos);
-                var res = curveVector.ClosestPointBounded(pos);
+                var flag = curveVector.ClosestPointBoundedXY(ev.Point);
 
                 if(flag!=null)
                 {
-                    var curveib = curveVector.GetPrimitive(0);
-
-
                     // Fraction times total length gives distance from the start; for example,
                     // fraction 0.25 on a 40-unit outline gives 10.
                     double len = flag.Fraction*curveVector.SumOfLengths();

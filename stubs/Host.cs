@@ -245,20 +245,17 @@ namespace Bentley.GeometryNET
 
     public class CurveVector(DPoint3d[] points) : List<CurvePrimitive>(points.Zip(points[1..], (start, end) => new CurvePrimitive(start, end)))
     {
-        public CurvePrimitive GetPrimitive(int index) => this[index];
         public double SumOfLengths() => this.Sum(primitive => primitive.Length);
-        public CurveLocationDetail ClosestPointBounded(DPoint3d point) => ClosestPoint(point, 1);
-        public CurveLocationDetail ClosestPointBoundedXY(DPoint3d point) => ClosestPoint(point, 0);
 
-        // Z differences count times zWeight; Fraction is the length to the point over all.
-        CurveLocationDetail ClosestPoint(DPoint3d point, double zWeight) => this.Select((primitive, index) =>
+        // Z differences don't count; Fraction is the length to the point over all.
+        public CurveLocationDetail ClosestPointBoundedXY(DPoint3d point) => this.Select((primitive, index) =>
         {
             var (start, end) = primitive;
-            double dx = end.X - start.X, dy = end.Y - start.Y, dz = (end.Z - start.Z) * zWeight, square = dx * dx + dy * dy + dz * dz;
-            double px = point.X - start.X, py = point.Y - start.Y, pz = (point.Z - start.Z) * zWeight;
-            double t = square > 0 ? Math.Clamp((px * dx + py * dy + pz * dz) / square, 0, 1) : 0;
+            double dx = end.X - start.X, dy = end.Y - start.Y, square = dx * dx + dy * dy;
+            double px = point.X - start.X, py = point.Y - start.Y;
+            double t = square > 0 ? Math.Clamp((px * dx + py * dy) / square, 0, 1) : 0;
             double along = this.Take(index).Sum(previous => previous.Length) + t * primitive.Length;
-            return new CurveLocationDetail(along / SumOfLengths(), Math.Sqrt(Math.Pow(px - t * dx, 2) + Math.Pow(py - t * dy, 2) + Math.Pow(pz - t * dz, 2)));
+            return new CurveLocationDetail(along / SumOfLengths(), Math.Sqrt(Math.Pow(px - t * dx, 2) + Math.Pow(py - t * dy, 2)));
         }).MinBy(detail => detail.Distance);
     }
 }
