@@ -76,19 +76,19 @@ namespace Addin
             {
                 // The XY-only search supplies the label's fraction, so the label ignores Z
                 // differences between the click and the outline.
-                var flag = curveVector.ClosestPointBoundedXY(ev.Point);
+                var location = curveVector.ClosestPointBoundedXY(ev.Point);
 
-                if(flag!=null)
+                if(location!=null)
                 {
                     // Fraction times total length gives distance from the start; for example,
                     // fraction 0.25 on a 40-unit outline gives 10.
-                    double len = flag.Fraction*curveVector.SumOfLengths();
+                    double len = location.Fraction*curveVector.SumOfLengths();
                     // Label format is fraction, underscore, distance, both in the default number
                     // format of the current culture.
-                    string txt = flag.Fraction.ToString() + "_" + len.ToString();
-                    Element motherelement = CreateElement(ev.Point, txt);
-                    if (motherelement != null)
-                        motherelement.AddToModel(); 
+                    string txt = location.Fraction.ToString() + "_" + len.ToString();
+                    Element textElement = CreateElement(ev.Point, txt);
+                    if (textElement != null)
+                        textElement.AddToModel(); 
                 }
 
             }
@@ -162,7 +162,7 @@ namespace Addin
         /// <summary>
         /// Key-in entry point; the argument is not used.
         /// </summary>
-        public static void CreateDim( string umparsed)
+        public static void CreateDim( string unparsed)
         {
             AutoDimTool.InstallNewInstance();
         }
